@@ -131,10 +131,11 @@ namespace Launcher
 
             var startupInfo = new STARTUPINFO();
             var processInfo = new PROCESS_INFORMATION();
+            startupInfo.cb = (uint)Marshal.SizeOf(startupInfo);
 
-            CreateProcess(
+            if (!CreateProcess(
                 source,
-                arguments,
+                "\"" + source + "\" " + arguments,
                 IntPtr.Zero,
                 IntPtr.Zero,
                 false,
@@ -142,7 +143,12 @@ namespace Launcher
                 IntPtr.Zero,
                 null,
                 ref startupInfo,
-                out processInfo);
+                out processInfo))
+            {
+                MessageBox.Show("Cannot Launch Game", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Application.Exit();
+                return;
+            }
 
             System.Diagnostics.Process.GetProcessById((int)processInfo.dwProcessId);
             Application.Exit();

@@ -18,14 +18,27 @@ int CreateProcess(const char *lpApplicationName, const char *lpCommandLine,
     unsigned dwCreationFlags, void *lpEnvironment, const char *lpCurrentDirectory,
     void *lpStartupInfo, PROCESS_INFORMATION *lpProcessInformation)
 {
-    char *line = strdup(lpCommandLine ? lpCommandLine : "");
-    char *argv[strlen(line) / 2 + 3];
+    char *line = strdup(lpCommandLine ? lpCommandLine : lpApplicationName);
+    char *argv[strlen(line) / 2 + 2];
     int argc = 0;
     pid_t pid;
 
-    argv[argc++] = (char *)lpApplicationName;
-    for (char *arg = strtok(line, " "); arg; arg = strtok(NULL, " "))
-        argv[argc++] = arg;
+    /* The whole command line, program name first, as the child parses it on Windows. */
+    for (char *p = line; *p;)
+    {
+        char *arg = p, *out = p;
+        int quoted = 0;
+        for (; *p && (quoted || *p != ' '); p++)
+            if (*p == '"')
+                quoted = !quoted;
+            else
+                *out++ = *p;
+        if (*p)
+            p++;
+        *out = 0;
+        if (out > arg)
+            argv[argc++] = arg;
+    }
     argv[argc] = NULL;
 
     int started = posix_spawn(&pid, lpApplicationName, NULL, NULL, argv, environ) == 0;

@@ -30,9 +30,12 @@ namespace Launcher.Tests
             Assert.Equal("-w 800\n", File.ReadAllText("args"));
         }
 
-        [Fact]
-        public void LaunchGameShowsAnErrorWhenTheFileIsMissing()
+        [Theory]
+        [InlineData("missing.sh")]
+        [InlineData("game.sh")]
+        public void LaunchGameShowsAnErrorWhenTheGameCannotStart(string file)
         {
+            File.WriteAllText("game.sh", "#!/bin/sh\n");
             string caption = null;
             var thread = new Thread(() =>
             {
@@ -43,7 +46,7 @@ namespace Launcher.Tests
                     Application.OpenForms[0].Close();
                 };
                 timer.Start();
-                Launcher.LaunchGame("missing.sh", "");
+                Launcher.LaunchGame(file, "");
                 timer.Stop();
             });
             thread.Start();
