@@ -121,8 +121,7 @@ namespace Launcher
                 }
             }
 
-            string source = file;
-            if (!File.Exists(source))
+            if (!File.Exists(file))
             {
                 MessageBox.Show("Cannot Launch Game, File Is Missing", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
@@ -134,8 +133,8 @@ namespace Launcher
             startupInfo.cb = (uint)Marshal.SizeOf(startupInfo);
 
             if (!CreateProcess(
-                source,
-                "\"" + source + "\" " + arguments,
+                file,
+                "\"" + file + "\" " + arguments,
                 IntPtr.Zero,
                 IntPtr.Zero,
                 false,
