@@ -59,9 +59,7 @@ namespace Launcher
                 DirectorySecurity Security = Info.GetAccessControl(AccessControlSections.Access);
                 Security.AddAccessRule(Access);
 
-                var Flags = System.Security.AccessControl.InheritanceFlags.ObjectInherit;
-                Flags = System.Security.AccessControl.InheritanceFlags.ContainerInherit
-                    | System.Security.AccessControl.InheritanceFlags.ObjectInherit;
+                var Flags = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
 
                 Access = new FileSystemAccessRule(
                     new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, new SecurityIdentifier("S-1-0-0")),
